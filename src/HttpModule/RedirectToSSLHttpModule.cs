@@ -11,8 +11,6 @@ using System.Text;
 using System.Web;
 using EPiServer;
 using EPiServer.Core;
-using EPiServer.Global;
-using EPiServer.UriSupport;
 using Dorvatix.SecurePages.Attributes;
 using System.Text.RegularExpressions;
 
