@@ -27,6 +27,7 @@ public class SiteTests
         HttpResponseMessage response = Get(Http + "/page?id=2&epslanguage=sv&x=1");
         Assert.Equal(HttpStatusCode.MovedPermanently, response.StatusCode);
         Assert.Equal("https://127.0.0.1/en/secure/?x=1", response.Headers.Location.ToString());
+        Assert.DoesNotContain("/en/secure/", response.Content.ReadAsStringAsync().Result);
     }
 
     [Theory]

@@ -2,9 +2,10 @@
  * On each request's BeginRequest, finds the CMS page behind the URL and checks its class for an
  * HttpsAttribute with RedirectToHttps set. If found, it writes the attribute's status line and a
  * Location header pointing at the page's external URL, using the https scheme and the attribute's
- * port. The query string of the original request is carried over, with id and epslanguage
- * optionally removed. Requests already on a secure connection, or whose URL contains the UI path,
- * are left alone. GetExternalUrl builds the absolute friendly URL from the current request's host.
+ * port, and ends the request so that the page is not rendered. The query string of the original
+ * request is carried over, with id and epslanguage optionally removed. Requests already on a
+ * secure connection, or whose URL contains the UI path, are left alone. GetExternalUrl builds the
+ * absolute friendly URL from the current request's host.
  */
 using System;
 using System.Text;
@@ -80,6 +81,7 @@ namespace Dorvatix.SecurePages.HttpModule
 
                     //Let's do the redirect
                     HttpContext.Current.Response.AddHeader("Location", _newHttpsUrl.ToString());
+                    _httpContext.ApplicationInstance.CompleteRequest();
 
                 }
             } catch {

@@ -64,6 +64,7 @@ namespace Dorvatix.SecurePages.Settings
         {
             // The cache reset is only wired up once some instance has been constructed, which
             // first happens on a read of Instance.
+            PlugInSettings.SettingsChanged -= PlugInSettingsSettingsChanged;
             PlugInSettings.SettingsChanged += PlugInSettingsSettingsChanged;
             StatusCode = "301 Moved Permanently";
             DefaultSSLPort = "443";
@@ -80,13 +81,14 @@ namespace Dorvatix.SecurePages.Settings
         {
             get
             {
-                if (_instance == null) {
-                    _instance = new SecurePagesSettings();
+                SecurePagesSettings _settings = _instance;
+                if (_settings == null) {
+                    _instance = _settings = new SecurePagesSettings();
                 }
                 // This runs on every read, not only after creation, so stored admin values
                 // overwrite the constructor defaults each time Instance is used.
-                PlugInSettings.AutoPopulate(_instance);
-                return _instance;
+                PlugInSettings.AutoPopulate(_settings);
+                return _settings;
             }
         }
     }
