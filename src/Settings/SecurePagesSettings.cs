@@ -23,7 +23,7 @@ namespace Dorvatix.SecurePages.Settings
         [PlugInProperty(Description = "Status code", AdminControl = typeof(StatusCodeTextBox), AdminControlValue = "Text")]
         public string StatusCode { get; set; }
 
-        [PlugInProperty(Description = "Default SSL port", AdminControl = typeof(SLLPortTextBox), AdminControlValue = "Text")]
+        [PlugInProperty(Description = "Default SSL port", AdminControl = typeof(SSLPortTextBox), AdminControlValue = "Text")]
         public string DefaultSSLPort { get; set; }
 
         [PlugInProperty(Description = "Remove EPiServer epslanguage from Url", AdminControl = typeof(TrueCheckBox), AdminControlValue = "Checked")]
@@ -51,9 +51,9 @@ namespace Dorvatix.SecurePages.Settings
             }
         }
 
-        internal class SLLPortTextBox : TextBox
+        internal class SSLPortTextBox : TextBox
         {
-            public SLLPortTextBox()
+            public SSLPortTextBox()
             {
                 Text = "443";
                 Width = new Unit(25);
