@@ -49,7 +49,7 @@ namespace Dorvatix.SecurePages.HttpModule
 
                 // The lookup uses the runtime type of the page data, so the attribute on the typed
                 // page class, or on a base class, decides.
-                HttpsAttribute _httpsAttribute = GetHttpsAttributeForPage(_currentPageData); ;
+                HttpsAttribute _httpsAttribute = GetHttpsAttributeForPage(_currentPageData);
 
                 //Check if page has the HttpsAttribute
                 _keepGoing = (_httpsAttribute != null && _httpsAttribute.RedirectToHttps);
